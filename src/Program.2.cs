@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using SocketMonitor.Monitor;
 using SocketMonitor.Filter;
-using SocketMonitor.Monitor.ProcessHook;
 using System.Threading;
 using System.Net.NetworkInformation;
 
@@ -51,7 +50,13 @@ namespace SocketMonitor
         static void Application_ApplicationExit(object sender, EventArgs e)
         {
             UserCounter.Godied();
-            FireWall.NetFwDelRules(Application.ProductName);
+            try
+            {
+                FireWall.NetFwDelRules(Application.ProductName);
+            }
+            catch (Exception)
+            {
+            }
             UserCounter.WaitOne(1000);
         }
         public static bool StartMonitor(DataArrivedEventHandler eventHandler)

@@ -11,6 +11,8 @@ using System.Net.Sockets;
 
 namespace SocketMonitor
 {
+    public delegate void ConfigSavedEventHandler(Config sender);
+
     /// <summary>
     /// Persisted filter settings, serialized to config.json in the application directory; a single
     /// instance is cached in _cfg.

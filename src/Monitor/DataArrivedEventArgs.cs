@@ -5,6 +5,8 @@ using System.Runtime.Serialization;
 
 namespace SocketMonitor.Monitor
 {
+	delegate void DataArrivedEventHandler(object sender, DataArrivedEventArgs e);
+
 	/// <summary>
 	/// Serializable record of one captured TCP segment; endpoints are stored as an integer address
 	/// plus a port.
