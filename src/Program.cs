@@ -23,13 +23,13 @@ namespace SocketMonitor
         private static Config _cfg = null;
 
         [DataMemberAttribute]
-        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting> IPs;
+        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting> IPs = new SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting>();
         [DataMemberAttribute]
-        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.PortFilterSeting> Ports;
+        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.PortFilterSeting> Ports = new SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.PortFilterSeting>();
         [DataMemberAttribute]
-        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.ProcessFilterSetting> Process;
+        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.ProcessFilterSetting> Process = new SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.ProcessFilterSetting>();
         [DataMemberAttribute]
-        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting> EliminateIPs;
+        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting> EliminateIPs = new SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting>();
 
         private Config() { }
 

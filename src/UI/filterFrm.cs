@@ -1,6 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
+using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using SocketMonitor.Filter;
@@ -13,7 +12,7 @@ namespace SocketMonitor.UI
     /// </summary>
     public class filterFrm : Form
     {
-        internal BindingList<PortFilterSeting> ports;
+        internal DataTable ports = new DataTable();
 
         public filterFrm()
         {
@@ -22,7 +21,11 @@ namespace SocketMonitor.UI
             ucIPs.SetData(cfg.IPs);
             ucEliminateIPs.SetData(cfg.EliminateIPs);
             ucProcess.SetData(cfg.Process);
-            ports = new BindingList<PortFilterSeting>(cfg.Ports == null ? new List<PortFilterSeting>() : cfg.Ports.Data.ToList());
+            ports.Columns.Add("Enable", typeof(bool));
+            ports.Columns.Add("port", typeof(ushort));
+            if (cfg.Ports != null)
+                foreach (PortFilterSeting p in cfg.Ports.Data)
+                    ports.Rows.Add(p.Enable, p.port);
             dgPorts.DataSource = ports;
             chkPorts.Checked = cfg.Ports != null && cfg.Ports.Enable;
         }
@@ -43,7 +46,11 @@ namespace SocketMonitor.UI
             cfg.IPs = ips;
             cfg.EliminateIPs = eliminateIPs;
             cfg.Process = ucProcess.GetData();
-            cfg.Ports = new DisableListT<PortFilterSeting>(ports.ToArray()) { Enable = chkPorts.Checked };
+            // As in UCIPFilter, a row typed in without its enable box set counts as enabled.
+            PortFilterSeting[] portRows = (from DataRow r in ports.Rows
+                                           where r["port"] is ushort
+                                           select new PortFilterSeting { Enable = r["Enable"] as bool? ?? true, port = (ushort)r["port"] }).ToArray();
+            cfg.Ports = new DisableListT<PortFilterSeting>(portRows) { Enable = chkPorts.Checked };
             cfg.Save();
             DialogResult = DialogResult.OK;
         }
