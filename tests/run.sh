@@ -17,5 +17,5 @@ ip -n $ns addr add 10.77.0.1/24 dev smv0
 ip -n $ns link set smv0 up
 ip -n $ns link set smv1 up
 ip -n $ns link set lo up
-ip netns exec $ns env LD_PRELOAD="$PWD/stubs/librawsock.so" LD_LIBRARY_PATH="$PWD/stubs" \
+ip netns exec $ns env LD_PRELOAD="$PWD/stubs/librawsock.so $PWD/stubs/libkernel32.so" LD_LIBRARY_PATH="$PWD/stubs" \
     xvfb-run -a dotnet test tests/SocketMonitor.Tests --no-build "$@"
