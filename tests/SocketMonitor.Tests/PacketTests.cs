@@ -33,8 +33,8 @@ namespace SocketMonitor.Tests
             Assert.Equal(0x01020304u, tcp.SequenceNumber);
             Assert.Equal(20, tcp.HeadSize);
             Assert.Equal(Hello, tcp.Data);
-            // The segment carries ACK only; its data marks it Push.
-            Assert.Equal(TCPFlags.Push, tcp.Flags & TCPFlags.Push);
+            // The segment carries ACK (0x10) only; its data marks it Push (0x08) too.
+            Assert.Equal((TCPFlags)0x18, tcp.Flags);
         }
 
         [Fact]

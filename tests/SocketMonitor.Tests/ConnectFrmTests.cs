@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using SocketMonitor.Monitor;
+using SocketMonitor.UI;
+using Xunit;
+
+namespace SocketMonitor.Tests
+{
+    public class ConnectFrmTests
+    {
+        [Fact]
+        public void Chunked_gzip_http_response_is_shown_as_headers_and_body_in_its_charset()
+        {
+            const string head = "HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=utf-8\r\nContent-Encoding: gzip\r\nTransfer-Encoding: chunked\r\n\r\n";
+            const string body = "<p>你好, chunked</p>";
+            var zipped = new MemoryStream();
+            using (var gz = new GZipStream(zipped, CompressionMode.Compress))
+                gz.Write(Encoding.UTF8.GetBytes(body), 0, Encoding.UTF8.GetByteCount(body));
+            byte[] z = zipped.ToArray();
+            var wire = new MemoryStream();
+            foreach (byte[] part in new[] { z.Take(10).ToArray(), z.Skip(10).ToArray(), new byte[0] })
+            {
+                byte[] size = Encoding.ASCII.GetBytes(part.Length.ToString("x") + "\r\n");
+                wire.Write(size, 0, size.Length);
+                wire.Write(part, 0, part.Length);
+                wire.Write(new byte[] { 13, 10 }, 0, 2);
+            }
+            byte[] payload = Encoding.ASCII.GetBytes(head).Concat(wire.ToArray()).ToArray();
+
+            ConnectFrm.Show(new[] { Packets.Arrived("10.0.0.2", 80, "10.0.0.1", 1000, 1, payload) });
+            using (var cf = Application.OpenForms.OfType<ConnectFrm>().Last())
+            {
+                var lbCnt = (ListBox)cf.Controls.Find("lbCnt", true)[0];
+                lbCnt.ClearSelected();
+                lbCnt.SelectedIndex = 0;
+                Assert.Equal(head + body, cf.Controls.Find("txtString", true)[0].Text);
+            }
+        }
+
+        [Fact]
+        public void Saved_packets_load_back_the_same()
+        {
+            var packets = new List<DataArrivedEventArgs>
+            {
+                Packets.Arrived("192.168.200.1", 443, "10.0.0.1", 50000, 0xFFFFFFF0, new byte[] { 0, 1, 255 }),
+                Packets.Arrived("10.0.0.1", 50000, "192.168.200.1", 443, 7, Encoding.ASCII.GetBytes("GET /")),
+            };
+            string file = Path.GetTempFileName();
+            DataStore.Save(packets, file);
+            var loaded = (List<DataArrivedEventArgs>)DataStore.Load(file);
+            File.Delete(file);
+
+            Assert.Equal(packets.Count, loaded.Count);
+            for (int i = 0; i < packets.Count; i++)
+            {
+                Assert.Equal(packets[i].Source, loaded[i].Source);
+                Assert.Equal(packets[i].Destination, loaded[i].Destination);
+                Assert.Equal(packets[i].SequenceNumber, loaded[i].SequenceNumber);
+                Assert.Equal(packets[i].Time, loaded[i].Time);
+                Assert.Equal(packets[i].Data, loaded[i].Data);
+            }
+        }
+    }
+}
