@@ -12,6 +12,11 @@ namespace SocketMonitor.Tests
 {
     public class ConnectFrmTests
     {
+        public ConnectFrmTests()
+        {
+            App.FreshConfig();
+        }
+
         [Fact]
         public void Chunked_gzip_http_response_is_shown_as_headers_and_body_in_its_charset()
         {
