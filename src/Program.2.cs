@@ -73,6 +73,7 @@ namespace SocketMonitor
             }
             else
             {
+                StopMonitor();
                 MessageBox.Show("建立RawSocket失败", "错误", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }

@@ -3,12 +3,10 @@
  * RawSocket makes a raw AF_INET socket with protocol 0 and switches it to receive-all with
  * IOControl. Linux has neither, so here that socket is made as a raw TCP socket, which hands
  * over each TCP packet for the bound address with its IPv4 header, and the SIO_RCVALL ioctl
- * is accepted with 0 written to its 4-byte output. Shutdown of a raw socket, which Linux
- * refuses with ENOTCONN where Winsock succeeds, succeeds. Every other call passes through.
+ * is accepted with 0 written to its 4-byte output. Every other call passes through.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
-#include <errno.h>
 #include <netinet/in.h>
 #include <stdarg.h>
 #include <string.h>
@@ -50,15 +48,4 @@ int ioctl(int fd, unsigned long request, ...)
         return 0;
     }
     return real_ioctl(fd, request, arg);
-}
-
-int shutdown(int fd, int how)
-{
-    static int (*real_shutdown)(int, int);
-    if (!real_shutdown)
-        real_shutdown = dlsym(RTLD_NEXT, "shutdown");
-    int r = real_shutdown(fd, how);
-    if (r == -1 && errno == ENOTCONN && is_raw(fd))
-        return 0;
-    return r;
 }

@@ -239,7 +239,13 @@ namespace SocketMonitor.Monitor
                 if(_syncer!=null)
                 _syncer.Set();
                 Thread.Sleep(10);
-                tmp.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    tmp.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.NotConnected)
+                {
+                }
                 tmp.Close();
                 tmp.Dispose();
                 if(_syncer!=null)

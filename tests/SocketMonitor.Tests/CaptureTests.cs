@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Windows.Forms;
 using SocketMonitor.Monitor;
 using Xunit;
 
@@ -47,6 +48,51 @@ namespace SocketMonitor.Tests
                 Program.StopMonitor();
             }
             Assert.Null(Program.rSck);
+        }
+
+        [Fact]
+        public void Stop_before_anything_arrived_ends_the_capture()
+        {
+            App.FreshConfig();
+            Assert.True(Program.StartMonitor((s, e) => { }));
+            Program.StopMonitor();
+            Assert.Null(Program.rSck);
+        }
+
+        static void Ip(string args)
+        {
+            Process.Start("ip", args).WaitForExit();
+        }
+
+        [Fact]
+        public void A_cancelled_bind_fails_Start_and_lets_go_of_its_socket_so_the_next_Start_asks_again()
+        {
+            App.FreshConfig();
+            var closed = new System.Collections.Generic.List<string>();
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                    {
+                        closed.Add(f.GetType().Name);
+                        f.DialogResult = DialogResult.Cancel;
+                    }
+                };
+                timer.Start();
+                Ip("addr add 10.77.0.2/24 dev smv1");
+                try
+                {
+                    Assert.False(Program.StartMonitor((s, e) => { }));
+                    Assert.Null(Program.rSck);
+                    Assert.False(Program.StartMonitor((s, e) => { }));
+                }
+                finally
+                {
+                    Ip("addr del 10.77.0.2/24 dev smv1");
+                }
+            }
+            Assert.Equal(new[] { "BindIPFrm", "MessageBoxForm", "BindIPFrm", "MessageBoxForm" }, closed);
         }
     }
 }
