@@ -45,9 +45,7 @@ namespace SocketMonitor.UI
 				this.dt = new DataTable();
 				dt.Columns.Add("enable", typeof(bool));
 				dt.Columns.Add("description", typeof(string));
-				// The ip text is the primary key, so a second row with the same address is
-				// rejected.
-				dt.PrimaryKey  = 	new DataColumn[]{dt.Columns.Add("ip",typeof(string))};
+				dt.Columns.Add("ip",typeof(string));
 			}
 
 			// Binds before the null check, so the grid shows the empty table even without data.
@@ -65,7 +63,6 @@ namespace SocketMonitor.UI
 					dr["description"] = ip.Description;
                     try
                     {
-                        // A duplicate address breaks the primary key, and that row is skipped.
                         dt.Rows.Add(dr);
                     }
                     catch 
@@ -82,9 +79,15 @@ namespace SocketMonitor.UI
 			List<IPFilterSetting> IPs = new List<IPFilterSetting>();
 			IPFilterSetting iCfg;
 			bool enable = false;
+			// Mono's grid keeps the row being typed uncommitted when 确定 takes the focus.
+			dgView.EndEdit();
+			BindingContext[dt].EndCurrentEdit();
 
 			foreach (DataRow row in dt.Rows)
 			{
+				// Mono's grid leaves blank rows behind; they hold no address and are skipped.
+				if (string.IsNullOrEmpty(row["ip"] as string))
+					continue;
 				// A row typed into the grid has no enable value yet and counts as enabled.
 				if (row["enable"] is bool)
 				{

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Windows.Forms;
 using SocketMonitor.Filter;
 using SocketMonitor.Monitor;
 using SocketMonitor.UI;
@@ -101,6 +102,29 @@ namespace SocketMonitor.Tests
             Assert.True(PortPasses(443, 5000));
             Assert.False(PortPasses(80, 5000));
             Assert.False(FilterProc.ProcessNameFilter("wget"));
+        }
+
+        [Fact]
+        public void An_address_typed_into_the_IP_lists_new_row_is_saved_by_OK()
+        {
+            App.FreshConfig();
+            using (var frm = new filterFrm())
+            {
+                frm.Shown += (s, e) =>
+                {
+                    var grid = App.Get<DataGridView>(frm.ucIPs, "dgView");
+                    System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(1, grid.NewRowIndex, false);
+                    App.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
+                    grid.CurrentRow.Cells["txtIP"].Value = "10.1.2.3";
+                    App.Get<CheckBox>(frm.ucIPs, "chkEnable").Checked = true;
+                    frm.btOK.PerformClick();
+                };
+                frm.ShowDialog();
+            }
+
+            Assert.Equal("10.1.2.3", new IPAddress(App.ReloadConfig().IPs.Data.Single().IPaddress).ToString());
+            Assert.True(Passes("10.0.0.9", "10.1.2.3"));
+            Assert.False(Passes("10.0.0.9", "10.0.0.8"));
         }
     }
 }
