@@ -111,7 +111,9 @@ namespace SocketMonitor.Monitor
                 if(_packCount<=0)
                 {
                     _syncer.Reset();
-                    _syncer.WaitOne();
+                    // A packet queued between the check and the Reset would otherwise wait for the next one.
+                    if (_packCount <= 0)
+                        _syncer.WaitOne();
                 }
 
 
