@@ -46,7 +46,10 @@ namespace SocketMonitor.UI
             cfg.IPs = ips;
             cfg.EliminateIPs = eliminateIPs;
             cfg.Process = ucProcess.GetData();
-            // As in UCIPFilter, a row typed in without its enable box set counts as enabled.
+            // As in UCIPFilter, the row being typed is committed, and one typed in without its
+            // enable box set counts as enabled.
+            dgPorts.EndEdit();
+            BindingContext[ports].EndCurrentEdit();
             PortFilterSeting[] portRows = (from DataRow r in ports.Rows
                                            where r["port"] is ushort
                                            select new PortFilterSeting { Enable = r["Enable"] as bool? ?? true, port = (ushort)r["port"] }).ToArray();

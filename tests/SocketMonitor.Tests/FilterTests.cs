@@ -104,27 +104,42 @@ namespace SocketMonitor.Tests
             Assert.False(FilterProc.ProcessNameFilter("wget"));
         }
 
+        /// <summary>
+        /// A press on the new row's cell, delivered to the grid as a click is, then a value
+        /// entered into the row that Mono's grid makes current.
+        /// </summary>
+        static void Type(DataGridView grid, string column, object value)
+        {
+            System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns[column].Index, grid.NewRowIndex, false);
+            App.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
+            grid.CurrentRow.Cells[column].Value = value;
+        }
+
         [Fact]
-        public void An_address_typed_into_the_IP_lists_new_row_is_saved_by_OK()
+        public void An_address_and_a_port_typed_into_new_rows_are_saved_by_OK()
         {
             App.FreshConfig();
             using (var frm = new filterFrm())
             {
                 frm.Shown += (s, e) =>
                 {
-                    var grid = App.Get<DataGridView>(frm.ucIPs, "dgView");
-                    System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(1, grid.NewRowIndex, false);
-                    App.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
-                    grid.CurrentRow.Cells["txtIP"].Value = "10.1.2.3";
+                    Type(App.Get<DataGridView>(frm.ucIPs, "dgView"), "txtIP", "10.1.2.3");
                     App.Get<CheckBox>(frm.ucIPs, "chkEnable").Checked = true;
+                    App.Get<TabControl>(frm, "tabFilter").SelectedIndex = 2;
+                    Type(App.Get<DataGridView>(frm, "dgPorts"), "port", (ushort)8080);
+                    frm.chkPorts.Checked = true;
                     frm.btOK.PerformClick();
                 };
                 frm.ShowDialog();
             }
 
-            Assert.Equal("10.1.2.3", new IPAddress(App.ReloadConfig().IPs.Data.Single().IPaddress).ToString());
+            Config read = App.ReloadConfig();
+            Assert.Equal("10.1.2.3", new IPAddress(read.IPs.Data.Single().IPaddress).ToString());
+            Assert.Equal((ushort)8080, read.Ports.Data.Single().port);
             Assert.True(Passes("10.0.0.9", "10.1.2.3"));
             Assert.False(Passes("10.0.0.9", "10.0.0.8"));
+            Assert.True(PortPasses(8080, 5000));
+            Assert.False(PortPasses(80, 5000));
         }
     }
 }
