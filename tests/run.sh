@@ -3,7 +3,8 @@
 # made here and removed afterwards. RawSocket binds the one IPv4 address of an interface that is
 # up, so the namespace has a veth pair with both ends up and one address, 10.77.0.1/24; its
 # loopback is up too (Mono reports it as Unknown, not Up) because traffic to a local address and
-# the test host's own connection go through it. Needs root.
+# the test host's own connection go through it. Xvfb runs with -noreset: Mono's WinForms closes an
+# early X connection, and a server resetting after its last client refuses the next one. Needs root.
 set -e
 cd "$(dirname "$0")/.."
 export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
@@ -18,4 +19,4 @@ ip -n $ns link set smv0 up
 ip -n $ns link set smv1 up
 ip -n $ns link set lo up
 ip netns exec $ns env LD_PRELOAD="$PWD/stubs/librawsock.so $PWD/stubs/libkernel32.so" LD_LIBRARY_PATH="$PWD/stubs" \
-    xvfb-run -a dotnet test tests/SocketMonitor.Tests --no-build "$@"
+    xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" dotnet test tests/SocketMonitor.Tests --no-build "$@"
