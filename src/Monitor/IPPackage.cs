@@ -31,8 +31,10 @@ namespace SocketMonitor.Monitor
                 //总长度
                 PackageSize = (aIpHdr->total_len & 0xff00) >> 8 | (aIpHdr->total_len & 0xff) << 8;
                 Identification = aIpHdr->ident;
-                FragmentFlags = (aIpHdr->frag_and_flags & 0xf000) >> 24;
-                Fragment = aIpHdr->frag_and_flags & 0x0fff;
+                // The field lies in network order: its first byte, the low one here, holds the three
+                // flag bits and the top five bits of the 13-bit offset.
+                FragmentFlags = (aIpHdr->frag_and_flags & 0xe0) >> 5;
+                Fragment = (aIpHdr->frag_and_flags & 0x1f) << 8 | aIpHdr->frag_and_flags >> 8;
                 TTL = aIpHdr->ttl;
                 //协议类型
                 //url://msdn.microsoft.com/zh-cn/library/system.net.sockets.protocoltype.aspx

@@ -93,7 +93,7 @@ namespace SocketMonitor.Monitor
             _syncer.WaitOne();
             do
             {
-                byte[] dataPack;
+                byte[] dataPack = null;
                 try
                 {
                     lock (q)
@@ -103,16 +103,19 @@ namespace SocketMonitor.Monitor
                     }
                 }catch
                 {
-                    break;
+                    // An empty queue after a late Set: stop if stopped, else wait for the next packet.
+                    if (_socket == null)
+                        break;
                 }
 
-                Receive(dataPack,dataPack.Length);
+                if (dataPack != null)
+                    Receive(dataPack,dataPack.Length);
                 
                 if(_packCount<=0)
                 {
                     _syncer.Reset();
-                    // A packet queued between the check and the Reset would otherwise wait for the next one.
-                    if (_packCount <= 0)
+                    // A packet queued, or a stop, between the check and the Reset would otherwise wait for the next packet.
+                    if (_packCount <= 0 && _socket != null)
                         _syncer.WaitOne();
                 }
 
@@ -141,18 +144,19 @@ namespace SocketMonitor.Monitor
             }
             if(BindIP==null)
             {
-                
+                _socket.Dispose();
+                _socket = null;
                 return false;
             }
 
 
 
 
-                var ip = BindIP as IPAddress;
-                _socket.Bind(new IPEndPoint(ip, 0));
             int revCount = 0;
                 try
                 {
+                    var ip = BindIP as IPAddress;
+                    _socket.Bind(new IPEndPoint(ip, 0));
                     byte[] inData = new byte[] { 1, 0, 0, 0 }; // true
                     byte[] outData = new byte[4];
 
@@ -169,7 +173,7 @@ namespace SocketMonitor.Monitor
                         throw new Exception("Socket低级设置出错 ret:" + revCount);
                     }
                 }
-                catch (SocketException)
+                catch (Exception)
                 {
                     _socket.Dispose();
                     _socket = null;
@@ -250,9 +254,7 @@ namespace SocketMonitor.Monitor
                 }
                 tmp.Close();
                 tmp.Dispose();
-                if(_syncer!=null)
-                _syncer.Dispose();
-                _syncer = null;
+                // _syncer is left to the collector: the worker threads may still use it after this returns.
             }
 
         }

@@ -81,11 +81,11 @@ namespace SocketMonitor.Monitor
                 DestinationPort = (int)((0xffff) & (IPAddress.NetworkToHostOrder((int)ptcp->th_dport)>>16));
                 
                 SequenceNumber = (uint)(IPAddress.NetworkToHostOrder((int)ptcp->th_seq));
-                AcknowledgementNumber = ptcp->th_ack;
+                AcknowledgementNumber = (uint)(IPAddress.NetworkToHostOrder((int)ptcp->th_ack));
                 HeadSize = (ptcp->th_lenres & 0xf0) >> 2;
                 Flags = (TCPFlags)ptcp->th_flag;
-                WindowSize = ptcp->th_win;
-                UrgentPoint = ptcp->th_urp;
+                WindowSize = (ushort)IPAddress.NetworkToHostOrder((short)ptcp->th_win);
+                UrgentPoint = (ushort)IPAddress.NetworkToHostOrder((short)ptcp->th_urp);
             }
            if(Filter.OnPortPackage!=null && !Filter.OnPortPackage(this))
             {
@@ -204,11 +204,12 @@ namespace SocketMonitor.Monitor
 
                 uint checkSum = 0;
                 ushort oSum = t->th_sum;
-                t->th_sum = 0;
 
-                checkSum = (ushort)(buf.Length - ipHeadSize);
+                // The words below are summed as they lie in the buffer, and the stored checksum with
+                // them, so the pseudo-header's length and protocol go in network order too.
+                checkSum = (ushort)IPAddress.HostToNetworkOrder((short)(buf.Length - ipHeadSize));
 
-                checkSum += h->proto;
+                checkSum += (ushort)IPAddress.HostToNetworkOrder((short)h->proto);
                 checkSum += (h->sourceip &0xffff);//分高低16位累加，避免溢出
                 checkSum += (h->sourceip >>16);
                 checkSum += (h->destip &0xffff);

@@ -231,7 +231,13 @@ namespace SocketMonitor.UI
                         if (String.IsNullOrEmpty(charset))
                             break;
 
-                        cbEncoder.Text = charset;
+                        // A charset that the runtime does not know leaves the chosen encoding as it is.
+                        try {
+                            Encoding.GetEncoding(charset);
+                            cbEncoder.Text = charset;
+                        }catch(ArgumentException)
+                        {
+                        }
                         break;
 
                     case "content-encoding":
@@ -254,11 +260,22 @@ namespace SocketMonitor.UI
 
             if (isGzip)
             {
-                bin = GzipData(bin, idx);
-                idx = 0;
+                // A body that does not inflate (packets missing or out of order) is shown as it came.
+                try {
+                    bin = GzipData(bin, idx);
+                    idx = 0;
+                }catch(Exception)
+                {
+                }
             }
 
-            c = Encoding.GetEncoding(cbEncoder.Text);
+            // An encoding name that is not known is reported as ShowSelected reports it.
+            try {
+                c = Encoding.GetEncoding(cbEncoder.Text);
+            }catch(ArgumentException)
+            {
+                return false;
+            }
             txtString.Text = sHandle + c.GetString(bin, idx, bin.Length - idx);
 
 
@@ -270,10 +287,9 @@ namespace SocketMonitor.UI
             using (System.IO.MemoryStream unzipMs = new System.IO.MemoryStream(bin))
             {
                 unzipMs.Position = p;
-                System.IO.Compression.GZipStream unzipStream = new System.IO.Compression.GZipStream(unzipMs, System.IO.Compression.CompressionMode.Decompress);
-
                 bin = new byte[1024];
 
+                using (System.IO.Compression.GZipStream unzipStream = new System.IO.Compression.GZipStream(unzipMs, System.IO.Compression.CompressionMode.Decompress))
                 using (System.IO.MemoryStream destinationStream = new System.IO.MemoryStream())
                 {
                     int length = 0;
@@ -310,7 +326,11 @@ namespace SocketMonitor.UI
                 if (pos == -1)
                     break;
                 string hex = c.GetString(bin, p, pos - p);
-                len = int.Parse(hex, NumberStyles.HexNumber);
+                // A size line that is not hex ends the body; a size past the captured bytes takes
+                // what was captured.
+                if (!int.TryParse(hex, NumberStyles.HexNumber, null, out len))
+                    break;
+                len = Math.Min(len, bin.Length - pos - 2);
                 total += len;
                 idpos.Add(new int[] { pos + 2, len });
                 p = pos + 2 + len + 2;

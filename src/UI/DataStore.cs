@@ -8,7 +8,7 @@ namespace SocketMonitor.UI
         public static void Save(object obj, string outFile)
         {
             BinaryFormatter bf = new BinaryFormatter();
-            using (System.IO.FileStream fs = new System.IO.FileStream(outFile, System.IO.FileMode.OpenOrCreate))
+            using (System.IO.FileStream fs = new System.IO.FileStream(outFile, System.IO.FileMode.Create))
             {
                 bf.Serialize(fs, obj);
             }

@@ -156,7 +156,8 @@ namespace SocketMonitor.UI
 							//20111215 解释域名时合并。
 							if (IPs.Exists(e => e.IPaddress == intIp))
 							{
-								iCfg = IPs.Single(e => e.IPaddress == intIp);
+								// A literal row may already hold the address too; the first entry takes the name.
+								iCfg = IPs.First(e => e.IPaddress == intIp);
 								if (iCfg.Description == null || !iCfg.Description.Contains(url))
 								{
 									iCfg.Description = string.Format("{0};{1}", url, iCfg.Description);

@@ -17,6 +17,28 @@ namespace SocketMonitor.Tests
             App.FreshConfig();
         }
 
+        /// <summary>
+        /// The text that the connection window shows for one packet, with the encoding first set
+        /// to the given name, and the encoding it ends on.
+        /// </summary>
+        static string[] Shown(byte[] payload, string encoding = "ASCII")
+        {
+            ConnectFrm.Show(new[] { Packets.Arrived("10.0.0.2", 80, "10.0.0.1", 1000, 1, payload) });
+            using (var cf = Application.OpenForms.OfType<ConnectFrm>().Last())
+            {
+                cf.Controls.Find("cbEncoder", true)[0].Text = encoding;
+                var lbCnt = (ListBox)cf.Controls.Find("lbCnt", true)[0];
+                lbCnt.ClearSelected();
+                lbCnt.SelectedIndex = 0;
+                return new[] { cf.Controls.Find("txtString", true)[0].Text, cf.Controls.Find("cbEncoder", true)[0].Text };
+            }
+        }
+
+        static byte[] Bytes(string head, byte[] body)
+        {
+            return Encoding.ASCII.GetBytes(head).Concat(body).ToArray();
+        }
+
         [Fact]
         public void Chunked_gzip_http_response_is_shown_as_headers_and_body_in_its_charset()
         {
@@ -34,16 +56,30 @@ namespace SocketMonitor.Tests
                 wire.Write(part, 0, part.Length);
                 wire.Write(new byte[] { 13, 10 }, 0, 2);
             }
-            byte[] payload = Encoding.ASCII.GetBytes(head).Concat(wire.ToArray()).ToArray();
+            Assert.Equal(head + body, Shown(Bytes(head, wire.ToArray()))[0]);
+        }
 
-            ConnectFrm.Show(new[] { Packets.Arrived("10.0.0.2", 80, "10.0.0.1", 1000, 1, payload) });
-            using (var cf = Application.OpenForms.OfType<ConnectFrm>().Last())
-            {
-                var lbCnt = (ListBox)cf.Controls.Find("lbCnt", true)[0];
-                lbCnt.ClearSelected();
-                lbCnt.SelectedIndex = 0;
-                Assert.Equal(head + body, cf.Controls.Find("txtString", true)[0].Text);
-            }
+        [Fact]
+        public void Cut_corrupt_or_unknown_charset_http_responses_are_shown_as_far_as_they_go()
+        {
+            const string text = "<p>hello, a body that is cut short</p>";
+            byte[] body = Encoding.ASCII.GetBytes(text);
+            const string chunked = "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n";
+            Assert.Equal(chunked + text.Substring(0, 20), Shown(Bytes(chunked + "64\r\n", body.Take(20).ToArray()))[0]);
+            Assert.Equal(chunked, Shown(Bytes(chunked + "1e;ext=1\r\n", body))[0]);
+
+            const string gzip = "HTTP/1.1 200 OK\r\nContent-Encoding: gzip\r\n\r\n";
+            var zipped = new MemoryStream();
+            using (var gz = new GZipStream(zipped, CompressionMode.Compress))
+                gz.Write(body, 0, body.Length);
+            byte[] gap = zipped.ToArray().Take(15).Concat(zipped.ToArray().Skip(25)).ToArray();
+            // The text box ends its text at the first NUL.
+            Assert.Equal((gzip + Encoding.ASCII.GetString(gap)).Split('\0')[0], Shown(Bytes(gzip, gap))[0]);
+
+            const string quoted = "HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=\"utf-8\"\r\n\r\n";
+            Assert.Equal(new[] { quoted + text, "ASCII" }, Shown(Bytes(quoted, body)));
+            string[] unknown = Shown(Bytes(quoted, body), "no-such-charset");
+            Assert.Contains("no-such-charset", unknown[0]);
         }
 
         [Fact]

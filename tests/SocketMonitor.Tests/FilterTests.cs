@@ -104,6 +104,22 @@ namespace SocketMonitor.Tests
             Assert.False(FilterProc.ProcessNameFilter("wget"));
         }
 
+        [Fact]
+        public void A_name_resolving_to_an_address_already_listed_twice_joins_the_first_entry()
+        {
+            App.FreshConfig();
+            using (var frm = new filterFrm())
+            {
+                frm.Show();
+                frm.ucIPs.SetData(null);
+                var rows = App.Get<System.Data.DataTable>(frm.ucIPs, "dt").Rows;
+                rows.Add(true, null, "localhost");
+                rows.Add(true, "loop", "127.0.0.1");
+                rows.Add(true, null, "localhost");
+                Assert.Equal(new[] { "localhost", "loop" }, frm.ucIPs.GetData().Data.Select(s => s.Description));
+            }
+        }
+
         /// <summary>
         /// A press on the new row's cell, delivered to the grid as a click is, then a value
         /// entered into the row that Mono's grid makes current.

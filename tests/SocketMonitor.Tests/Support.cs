@@ -52,6 +52,11 @@ namespace SocketMonitor.Tests
             return (T)o.GetType().GetField(field, Instance).GetValue(o);
         }
 
+        public static void Set(object o, string field, object value)
+        {
+            o.GetType().GetField(field, Instance).SetValue(o, value);
+        }
+
         public static object Call(object o, string method, params object[] args)
         {
             return o.GetType().GetMethod(method, Instance).Invoke(o, args);
@@ -69,7 +74,8 @@ namespace SocketMonitor.Tests
     {
         /// <summary>
         /// An IPv4 packet (20-byte header with its checksum) holding a TCP segment (20-byte
-        /// header, ACK only) with the payload, followed by padding bytes outside the packet.
+        /// header with its checksum, ACK only) with the payload, followed by padding bytes outside
+        /// the packet.
         /// </summary>
         public static byte[] Segment(string src, int sport, string dst, int dport, uint seq, byte[] payload, int padding = 0)
         {
@@ -82,13 +88,7 @@ namespace SocketMonitor.Tests
             b[9] = 6;
             IPAddress.Parse(src).GetAddressBytes().CopyTo(b, 12);
             IPAddress.Parse(dst).GetAddressBytes().CopyTo(b, 16);
-            uint sum = 0;
-            for (int i = 0; i < 20; i += 2)
-                sum += (uint)(b[i] << 8 | b[i + 1]);
-            sum = (sum >> 16) + (sum & 0xffff);
-            sum += sum >> 16;
-            b[10] = (byte)(~sum >> 8);
-            b[11] = (byte)~sum;
+            Checksum(b, 0, 20, 0, 10);
             b[20] = (byte)(sport >> 8);
             b[21] = (byte)sport;
             b[22] = (byte)(dport >> 8);
@@ -100,7 +100,20 @@ namespace SocketMonitor.Tests
             b[32] = 0x50;
             b[33] = 0x10;
             payload.CopyTo(b, 40);
+            // The TCP checksum covers the pseudo-header: both addresses (bytes 12 to 19), the
+            // protocol and the segment's length.
+            Checksum(b, 12, total, 6u + (uint)total - 20, 36);
             return b;
+        }
+
+        static void Checksum(byte[] b, int from, int to, uint sum, int at)
+        {
+            for (int i = from; i < to; i += 2)
+                sum += (uint)(b[i] << 8 | (i + 1 < to ? b[i + 1] : 0));
+            sum = (sum >> 16) + (sum & 0xffff);
+            sum += sum >> 16;
+            b[at] = (byte)(~sum >> 8);
+            b[at + 1] = (byte)~sum;
         }
 
         public static TCPPackage Tcp(byte[] buf)
