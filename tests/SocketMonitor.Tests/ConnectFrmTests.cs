@@ -78,8 +78,7 @@ namespace SocketMonitor.Tests
 
             const string quoted = "HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=\"utf-8\"\r\n\r\n";
             Assert.Equal(new[] { quoted + text, "ASCII" }, Shown(Bytes(quoted, body)));
-            string[] unknown = Shown(Bytes(quoted, body), "no-such-charset");
-            Assert.Contains("no-such-charset", unknown[0]);
+            Assert.Contains("no-such-charset", Shown(Bytes(quoted, body), "no-such-charset")[0]);
         }
 
         [Fact]

@@ -111,7 +111,6 @@ namespace SocketMonitor.Tests
             using (var frm = new filterFrm())
             {
                 frm.Show();
-                frm.ucIPs.SetData(null);
                 var rows = App.Get<System.Data.DataTable>(frm.ucIPs, "dt").Rows;
                 rows.Add(true, null, "localhost");
                 rows.Add(true, "loop", "127.0.0.1");
