@@ -1,90 +1,104 @@
 using System;
 using System.Windows.Forms;
-
 using SocketMonitor.Monitor;
-using System.Runtime.Serialization.Json;
-using System.IO;
-using System.Runtime.Serialization;
-using SocketMonitor.UI;
+using SocketMonitor.Filter;
+using System.Threading;
 using System.Net.NetworkInformation;
-using System.Net.Sockets;
 
 namespace SocketMonitor
 {
-    public delegate void ConfigSavedEventHandler(Config sender);
-
-    /// <summary>
-    /// Persisted filter settings, serialized to config.json in the application directory; a single
-    /// instance is cached in _cfg.
-    /// </summary>
-    [DataContractAttribute]
-    public class Config
+    static class Program
     {
-        private static Config _cfg = null;
-
-        [DataMemberAttribute]
-        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting> IPs = new SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting>();
-        [DataMemberAttribute]
-        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.PortFilterSeting> Ports = new SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.PortFilterSeting>();
-        [DataMemberAttribute]
-        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.ProcessFilterSetting> Process = new SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.ProcessFilterSetting>();
-        [DataMemberAttribute]
-        public SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting> EliminateIPs = new SocketMonitor.Filter.DisableListT<SocketMonitor.Filter.IPFilterSetting>();
-
-        private Config() { }
-
-        public static event SocketMonitor.ConfigSavedEventHandler OnChanged;
-
-        /// <summary>
-        /// Loaded lazily on first access and cached after that. A missing file or one under 10
-        /// bytes yields empty settings. Subscribers get OnChanged only when settings are actually
-        /// read from the file.
-        /// </summary>
-        public static Config Defualt
+        internal static RawSocket rSck;
+        static PortHelper Porter;
+        static string _title;
+        [STAThread]
+        static void Main(string[] args)
         {
-            get
+            UserCounter.UserMacs();
+            Application.EnableVisualStyles();
+            Application.ApplicationExit += new EventHandler(Application_ApplicationExit);
+            Config.OnChanged += new ConfigSavedEventHandler(SocketMonitor.Filter.FilterProc.Config_OnChnaged);
+            Config cfg = Config.Defualt;
+            Monitor.Filter.OnPortPackage = new TCPPackageHandler(SocketMonitor.Filter.FilterProc.PortFilter);
+            Monitor.Filter.OnIPPackage = new IPPackageHandler(SocketMonitor.Filter.FilterProc.IPFilter);
+            try
             {
-                if (_cfg != null)
-                    return _cfg;
-
-                var cfgInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "config.json");
-                if (!cfgInfo.Exists || cfgInfo.Length < 10)//无效的空文件
-                    return _cfg = new Config();
-
-                var cfgSvr = new DataContractJsonSerializer(typeof(Config));
-                using (var cfgFs = cfgInfo.OpenRead())
-                {
-                    _cfg = (Config)cfgSvr.ReadObject(cfgFs);
-                    if (OnChanged != null)
-                        OnChanged(_cfg);
-                    return _cfg;
-                }
-
-
+                FireWall.NetFwAddApps(Application.ProductName, Application.ExecutablePath);
             }
-
-        }
-        public void Save()
-        {
-            var cfgInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "config.json");
-            var cfgSvr = new DataContractJsonSerializer(typeof(Config));
-            // OpenWrite does not truncate an existing file, so SetLength(0) stops stale bytes from
-            // a longer old file trailing the new JSON.
-            using (var cfgFs = cfgInfo.OpenWrite())
+            catch (Exception)
             {
-                cfgFs.SetLength(0);
-                cfgSvr.WriteObject(cfgFs, this);
             }
-            // Saving also applies, so listeners see the same settings that were written.
-            Apply();
+            try
+            {
+                Porter = new PortHelper();
+                MainFrm f = new MainFrm();
+                UserCounter.Startup();
+                f.Show();
+                _title = f.Text;
+                Application.Run(f);
+            }
+            finally
+            {
+                if (rSck != null)
+                    rSck.Dispose(); rSck = null;
+                if (Porter != null)
+                    Porter.Dispose();
+            }
         }
-        public void Apply()
+
+        static void Application_ApplicationExit(object sender, EventArgs e)
         {
-            if (OnChanged != null)
-                OnChanged(this);
-
+            UserCounter.Godied();
+            try
+            {
+                FireWall.NetFwDelRules(Application.ProductName);
+            }
+            catch (Exception)
+            {
+            }
+            UserCounter.WaitOne(1000);
+        }
+        public static bool StartMonitor(DataArrivedEventHandler eventHandler)
+        {
+            if (rSck != null)
+            {
+                return true;
+            }
+            rSck = new RawSocket();
+            rSck.DataArrived += eventHandler;
+            if (rSck.Start())
+            {
+                return true;
+            }
+            else
+            {
+                StopMonitor();
+                MessageBox.Show("建立RawSocket失败", "错误", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
+            }
         }
 
+        internal static string GetAppTitle()
+        {
+            if (rSck == null || rSck.BindIP==null)
+                return _title;
+
+            return rSck.BindIP.ToString() + " - " + _title;
+        }
+
+        public static void StopMonitor()
+        {
+            if (rSck == null)
+                return;
+
+            rSck.Dispose();
+            rSck = null;
+        }
+
+        internal static int TCPport2Pid(System.Net.IPEndPoint sEndport, System.Net.IPEndPoint dEndport)
+        {
+            return Porter.GetPIDByTcpPort(sEndport, dEndport);
+        }
     }
-
 }
