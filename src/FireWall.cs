@@ -59,8 +59,8 @@ namespace SocketMonitor
             FwRule2.Enabled = true;
             // Bitmask 1|2|4 covers the domain, private and public profiles.
             FwRule2.Profiles = 7;
-            // Protocol 6 is TCP, so the rule admits TCP traffic only.
-            FwRule2.Protocol = 6;
+            // The rule admits TCP traffic only.
+            FwRule2.Protocol = (int)NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP;
 
             FwRule2.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
             // Add a new rule

@@ -109,7 +109,7 @@ namespace SocketMonitor.Monitor
                 }
 
                 ushort* pwIP = (ushort*)pBuffer;
-                uint aIpcksum = (uint)aIpHdr->checksum;
+                uint aIpcksum = aIpHdr->checksum;
 
                 // A zero checksum field is accepted without summing.
                 if (aIpcksum == 0)

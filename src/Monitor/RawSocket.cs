@@ -155,8 +155,7 @@ namespace SocketMonitor.Monitor
             int revCount = 0;
                 try
                 {
-                    var ip = BindIP as IPAddress;
-                    _socket.Bind(new IPEndPoint(ip, 0));
+                    _socket.Bind(new IPEndPoint(BindIP, 0));
                     byte[] inData = new byte[] { 1, 0, 0, 0 }; // true
                     byte[] outData = new byte[4];
 

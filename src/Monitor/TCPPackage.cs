@@ -77,8 +77,8 @@ namespace SocketMonitor.Monitor
             fixed (byte* p = buf)
             {
                 var ptcp = (Tcp_hdr*)(p + ipPack.HeardSize);
-                SourcePort =(int) ((0xffff)&(IPAddress.NetworkToHostOrder((int)ptcp->th_sport)>>16));
-                DestinationPort = (int)((0xffff) & (IPAddress.NetworkToHostOrder((int)ptcp->th_dport)>>16));
+                SourcePort = 0xffff & (IPAddress.NetworkToHostOrder((int)ptcp->th_sport)>>16);
+                DestinationPort = 0xffff & (IPAddress.NetworkToHostOrder((int)ptcp->th_dport)>>16);
                 
                 SequenceNumber = (uint)(IPAddress.NetworkToHostOrder((int)ptcp->th_seq));
                 AcknowledgementNumber = (uint)(IPAddress.NetworkToHostOrder((int)ptcp->th_ack));
@@ -106,7 +106,7 @@ namespace SocketMonitor.Monitor
             if(dataLen>0)
             {
                 Flags |= TCPFlags.Push;
-                Array.Copy(buf, (int)headEnd, Data, 0, dataLen);
+                Array.Copy(buf, headEnd, Data, 0, dataLen);
             }
         }
 

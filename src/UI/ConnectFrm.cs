@@ -226,7 +226,6 @@ namespace SocketMonitor.UI
                         if (match.Success == false)
                             break;
 
-                        string mytype = match.Groups[1].Value;
                         string charset = match.Groups[3].Value;
                         if (String.IsNullOrEmpty(charset))
                             break;

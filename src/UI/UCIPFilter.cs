@@ -105,7 +105,7 @@ namespace SocketMonitor.UI
 				if (IPAddress.TryParse((string)row["ip"], out ip))
 				{
 					iCfg = new IPFilterSetting();
-					iCfg.IPaddress = Helper.IP2UInt(IPAddress.Parse((String)row["ip"]));
+					iCfg.IPaddress = Helper.IP2UInt(ip);
 					iCfg.Enable = enable;
 					iCfg.Description = row["description"] as string;
 					IPs.Add(iCfg);
@@ -115,7 +115,7 @@ namespace SocketMonitor.UI
 					//不是ip，那么是域名
 					//域名解析
 					IPAddress[] hostip=null;
-					string url = (string)(row["ip"]);
+					string url = (string)row["ip"];
 					bool ignored = false;
 					// Retry repeats the lookup, Abort makes GetData return null, and Ignore drops
 					// only this row.
@@ -166,7 +166,7 @@ namespace SocketMonitor.UI
 							else
 							{
 								iCfg = new IPFilterSetting();
-								iCfg.IPaddress = Helper.IP2UInt(address);
+								iCfg.IPaddress = intIp;
 								iCfg.Enable = enable;
 								iCfg.Description = url;
 								IPs.Add(iCfg);
@@ -174,7 +174,7 @@ namespace SocketMonitor.UI
 								// entries.
 								if (!string.IsNullOrEmpty(row["description"] as string))
 								{
-									iCfg.Description = iCfg.Description+";" +(string)(row["description"]);
+									iCfg.Description = iCfg.Description+";" +(string)row["description"];
 								}
 							}
 						}
@@ -190,14 +190,14 @@ namespace SocketMonitor.UI
 			string key = ip == null ? "" : ip.Replace("'", "''");
 			DataRow[] rs = dt.Select("ip='" + key + "'");
 			//更新已经有的使之都enable
-			if (update == true && rs.Length != 0)
+			if (update && rs.Length != 0)
 			{
 				foreach (DataRow r in rs)
 				{
 					r["enable"] = true;
 				}
 			}
-			return rs.Length == 0 ? false : true;
+			return rs.Length != 0;
 		}
 		/// <summary>
 		/// An address already present is re-enabled instead of added; a description equal to the
