@@ -30,7 +30,7 @@ namespace SocketMonitor
             this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripSeparator();
             this.tsmClear = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmDelete = new System.Windows.Forms.ToolStripMenuItem();
-            this.tsmDelPipe = new System.Windows.Forms.ToolStripMenuItem();
+            this.tsmSelectPipe = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmNoIP = new System.Windows.Forms.ToolStripMenuItem();
             this.btStart = new System.Windows.Forms.Button();
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
@@ -113,7 +113,7 @@ namespace SocketMonitor
             this.toolStripMenuItem1,
             this.tsmClear,
             this.tsmDelete,
-            this.tsmDelPipe,
+            this.tsmSelectPipe,
             this.tsmNoIP});
             this.cmsLV.Name = "cmsLV";
             this.cmsLV.Size = new System.Drawing.Size(152, 120);
@@ -144,12 +144,12 @@ namespace SocketMonitor
             this.tsmDelete.Text = "删除选定(&D)";
             this.tsmDelete.Click += new System.EventHandler(this.tsmDelete_Click);
             // 
-            // tsmDelPipe
+            // tsmSelectPipe
             // 
-            this.tsmDelPipe.Name = "tsmDelPipe";
-            this.tsmDelPipe.Size = new System.Drawing.Size(151, 22);
-            this.tsmDelPipe.Text = "选中连接(&S)";
-            this.tsmDelPipe.Click += new System.EventHandler(this.tsmDelPipe_Click);
+            this.tsmSelectPipe.Name = "tsmSelectPipe";
+            this.tsmSelectPipe.Size = new System.Drawing.Size(151, 22);
+            this.tsmSelectPipe.Text = "选中连接(&S)";
+            this.tsmSelectPipe.Click += new System.EventHandler(this.tsmSelectPipe_Click);
             // 
             // tsmNoIP
             // 
@@ -343,7 +343,7 @@ namespace SocketMonitor
         private System.Windows.Forms.StatusStrip statusStrip1;
         private System.Windows.Forms.ToolStripStatusLabel tsslPackcount;
         private System.Windows.Forms.ToolStripStatusLabel tsslPick;
-        private System.Windows.Forms.ToolStripMenuItem tsmDelPipe;
+        private System.Windows.Forms.ToolStripMenuItem tsmSelectPipe;
         private System.Windows.Forms.ToolStripMenuItem tsmNoIP;
         private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel1;
         private System.Windows.Forms.ToolStripStatusLabel lbWebsite;

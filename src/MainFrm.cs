@@ -192,7 +192,7 @@ namespace SocketMonitor
         /// Selects every packet of the chosen connection in both directions, matching on address
         /// and port pairs.
         /// </summary>
-        private void tsmDelPipe_Click(object sender, EventArgs e)
+        private void tsmSelectPipe_Click(object sender, EventArgs e)
         {
             ListView.SelectedIndexCollection sSelIdx = lv.SelectedIndices;
             if (sSelIdx.Count == 0)

@@ -97,7 +97,7 @@ namespace SocketMonitor.Tests
             Arrive(Packets.Arrived("10.0.0.1", 1000, "10.0.0.2", 80, 2, Text("e")));
 
             Select(2);
-            Menu("tsmDelPipe");
+            Menu("tsmSelectPipe");
             Assert.Equal(new[] { 0, 2, 4 }, lv.SelectedIndices.Cast<int>().OrderBy(i => i));
 
             Menu("tsmDelete");
