@@ -71,7 +71,7 @@ namespace SocketMonitor
         /// Unlike NetFwAddPorts, this matches "TCP" case-sensitively, so "tcp" removes the UDP
         /// entry.
         /// </summary>
-        public static void NetFwDelApps(int port, string protocol)
+        public static void NetFwDelPorts(int port, string protocol)
         {
             INetFwMgr firewallManager = (INetFwMgr)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwMgr"));
             if (protocol == "TCP")
