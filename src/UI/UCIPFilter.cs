@@ -61,14 +61,7 @@ namespace SocketMonitor.UI
 					dr["enable"] = ip.Enable;
 					dr["ip"] = new IPAddress(ip.IPaddress).ToString();
 					dr["description"] = ip.Description;
-                    try
-                    {
-                        dt.Rows.Add(dr);
-                    }
-                    catch 
-                    {
-                       
-                    }
+                    dt.Rows.Add(dr);
 				}
 			}
 			chkEnable.Checked = IPs.Enable;
